@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using ThoughtWorks.QRCode.Codec;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Net.NetworkInformation;
@@ -17,7 +16,7 @@ using System.Net;
 
 namespace GarriRen
 {
-    class Auxiliar
+    public class Auxiliar
     {
         static void registraLog(string tipoRegistro, string data, string valor)
         {
@@ -205,9 +204,9 @@ namespace GarriRen
                     valor = string.Empty;
                 }
                 itens[0] = valor;                
-                itens[1] = Usuario.login;
-                itens[2] = Usuario.password;
-                itens[3] = Usuario.codigoCliente.ToString();
+                itens[1] = objConfig.usuario;
+                itens[2] = objConfig.senha;
+                itens[3] = objConfig.codigoCliente.ToString();
                 itens[4] = a.Attributes["Pasta"].InnerText;
                 itens[5] = a.Attributes["WebService"].InnerText;
                 itens[6] = a.Attributes["Atualizacao"].InnerText;
@@ -500,7 +499,7 @@ namespace GarriRen
             {
                 MessageBox.Show("Erro ao buscar o arquivo. " + ex.Message);
             }
-            return AssinaturaDigital.descomprimeArquivo(retornoService);
+            return descomprimeArquivo(retornoService);
         }
 
         public static long retornaVersaoAtual()
@@ -550,7 +549,7 @@ namespace GarriRen
             {
                 MessageBox.Show("Erro ao buscar o arquivo. " + ex.Message);
             }
-            return AssinaturaDigital.descomprimeArquivo(retornoService);
+            return descomprimeArquivo(retornoService);
         }
 
         public static bool retornaDocumento(byte[] arquivo, int codigo, string host, bool assinaturaPaciente, string protocolo, int codigoCliente, int tabela)
