@@ -26,9 +26,10 @@ namespace GarriRen
             wLog.Dispose();           
         }
 
+        static long last_known_recv_bytes = 0;
+
         public static void CheckBandwidthUsage(DateTime now)
         {         
-            long last_known_recv_bytes = 0;
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
             long total_bytes_recv = 0;        
             foreach (NetworkInterface nic in nics)
@@ -220,7 +221,7 @@ namespace GarriRen
             try
             {
                 string strCriptografado = Encrypt(config.InnerXml, true);
-                System.IO.File.WriteAllText("config.aux", strCriptografado);                
+                System.IO.File.WriteAllText(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6) + "\\config.aux", strCriptografado);                
                 ok = true;
             }
             catch
