@@ -54,6 +54,7 @@ namespace GarriRen.Tests
         public void Dispose()
         {
             this.servidor.Kill();
+            Directory.Delete(this.Dados, true);
         }
     }
 
