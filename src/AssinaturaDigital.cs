@@ -48,6 +48,11 @@ namespace GarriRen
             {
                 return new byte[0];
             }
+            return assinaCms(conteudo, certificado);
+        }
+
+        static byte[] assinaCms(byte[] conteudo, X509Certificate2 certificado)
+        {
             SignedCms cms = new SignedCms(new ContentInfo(conteudo), true);
             cms.ComputeSignature(new CmsSigner(certificado));
             return cms.Encode();
@@ -87,7 +92,7 @@ namespace GarriRen
                 conteudo.Write(buffer, 0, n);
             }
             byte[] assinatura = new byte[tamanhoAssinatura];
-            byte[] cms = SignDetached(conteudo.ToArray(), false, "||");
+            byte[] cms = assinaCms(conteudo.ToArray(), certificado);
             Array.Copy(cms, assinatura, cms.Length);
             PdfDictionary atualizacao = new PdfDictionary();
             atualizacao.Put(PdfName.Contents, new PdfString(assinatura).SetHexWriting(true));
