@@ -91,7 +91,7 @@ namespace GarriRen.Tests
             string nome = campos.GetSignatureNames().Cast<string>().Single();
             PdfPkcs7 assinatura = campos.VerifySignature(nome);
             Assert.True(assinatura.Verify());
-            Assert.Equal(Certificado().GetSerialNumberString(), assinatura.SigningCertificate.SerialNumber.ToString(16).ToUpperInvariant());
+            Assert.Equal(Certificado().RawData, assinatura.SigningCertificate.GetEncoded());
         }
 
         [Fact]
