@@ -411,8 +411,10 @@ namespace GarriRen
             byte[] arrSigned = AssinaturaDigital.SignDetached(memoryStream.ToArray(), false, "||");
 
             System.String retorno;
-            System.Text.UnicodeEncoding Encoding = new System.Text.UnicodeEncoding();
-            retorno = Encoding.GetString(arrSigned);
+            // Each pair of bytes becomes one UTF-16 unit as it is, lone surrogates included, so the text carries the signature unchanged.
+            char[] unidades = new char[(arrSigned.Length + 1) / 2];
+            Buffer.BlockCopy(arrSigned, 0, unidades, 0, arrSigned.Length);
+            retorno = new string(unidades);
             return retorno;
         }
 

@@ -97,10 +97,13 @@ namespace GarriRen.Tests
         [Fact]
         public void DocumentoAcessoEhUmaAssinaturaCmsDestacada()
         {
+            string texto = new Auxiliar().DocumentoAcesso();
+            byte[] bytes = new byte[texto.Length * 2];
+            Buffer.BlockCopy(texto.ToCharArray(), 0, bytes, 0, bytes.Length);
             SignedCms cms = new SignedCms();
-            cms.Decode(Encoding.Unicode.GetBytes(new Auxiliar().DocumentoAcesso()));
+            cms.Decode(bytes);
             Assert.Empty(cms.ContentInfo.Content);
-            Assert.Equal(Certificado().Subject, cms.SignerInfos.Cast<SignerInfo>().Single().Certificate.Subject);
+            Assert.Equal(Certificado().RawData, cms.SignerInfos.Cast<SignerInfo>().Single().Certificate.RawData);
         }
     }
 }
