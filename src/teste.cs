@@ -22,6 +22,8 @@ namespace GarriRen
         {
             if (disposing && this.components != null)
                 this.components.Dispose();
+            if (disposing)
+                this.reader.Dispose();
             base.Dispose(disposing);
         }
 
@@ -59,7 +61,7 @@ namespace GarriRen
 
         private void button1_Click(object sender, EventArgs e)
         {
-            Reader leitor = new Reader();
+            Reader leitor = this.reader;
             leitor.CaptureAsync(Constants.Formats.Fid.ISO, Constants.CaptureProcessing.DP_IMG_PROC_DEFAULT, 200);
             leitor.Capture(Constants.Formats.Fid.ISO, Constants.CaptureProcessing.DP_IMG_PROC_DEFAULT, 2000, 200);
             leitor.GetStatus();
@@ -90,7 +92,7 @@ namespace GarriRen
             Constants.ResultCode status = this.reader.GetStatus();
             if (status != Constants.ResultCode.DP_SUCCESS)
             {
-                if (this.reader != null)
+                if (this.reader == null)
                     return;
                 this.OpenReader();
             }

@@ -168,13 +168,16 @@ namespace GarriRen.Tests
         }
 
         [Fact]
-        public void TesteAbreOLeitorEOBotaoCalibraQuemPrecisa()
+        public void TesteAbreOLeitorOBotaoReiniciaOLeitorAbertoEOStatusCalibraQuemPrecisa()
         {
             teste tela = new teste();
             Reader leitor = ReaderCollection.GetReaders()[0];
-            leitor.Status.Status = Constants.ReaderStatuses.DP_STATUS_NEED_CALIBRATION;
+            leitor.Status.Status = Constants.ReaderStatuses.DP_STATUS_BUSY;
             tela.Show();
             ((Button)tela.Controls["button1"]).PerformClick();
+            Assert.Equal(Constants.ReaderStatuses.DP_STATUS_READY, leitor.Status.Status);
+            leitor.Status.Status = Constants.ReaderStatuses.DP_STATUS_NEED_CALIBRATION;
+            tela.GetStatus();
             Assert.Equal(Constants.ReaderStatuses.DP_STATUS_READY, leitor.Status.Status);
             tela.Close();
         }

@@ -72,6 +72,13 @@ namespace DPUruNet
         {
             return Constants.ResultCode.DP_SUCCESS;
         }
+
+        /// <summary>
+        /// The simulated reader holds no device, so closing it releases nothing.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class ReaderCollection : List<Reader>
