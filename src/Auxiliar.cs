@@ -252,6 +252,9 @@ namespace GarriRen
                 valor = itens.GetValue(2).ToString();
                 retorno = retorno + strTextoImagemBD.Substring(0, iTamanhoConteudo);
             }
+            itens.Close();
+            list.Dispose();
+            conn.Close();
             a[0] = retorno;
             a[1] = valor;
             return a;

@@ -123,10 +123,17 @@ namespace GarriRen.Tests
             }
         }
 
-        [Fact]
-        public void ArquivoGuardadoEmPartesVoltaInteiroEExisteSoNoTipoGuardado()
+        private static int AbertosNoBanco()
         {
+            return Directory.GetFiles("/proc/self/fd").Count(f => (Mono.Unix.UnixPath.TryReadLink(f) ?? "").EndsWith("dbColetor.sdf"));
+        }
+
+        [Fact]
+        public void ArquivoGuardadoEmPartesVoltaInteiroSemDeixarOBancoAbertoEExisteSoNoTipoGuardado()
+        {
+            int abertos = AbertosNoBanco();
             string[] arquivo = Auxiliar.montaArquivo("5", "ASS");
+            Assert.Equal(abertos, AbertosNoBanco());
             Assert.Equal("partes juntas", System.Text.Encoding.ASCII.GetString(Auxiliar.StrToByteArray(arquivo[0])));
             Assert.Equal("png", arquivo[1]);
             SqlCeConnection conexao = Auxiliar.sqlConn();

@@ -97,5 +97,10 @@ namespace System.Data.SqlServerCe
         {
             return this.leitor.GetValue(i);
         }
+
+        public void Close()
+        {
+            this.leitor.Close();
+        }
     }
 }
