@@ -69,8 +69,8 @@ namespace GarriRen
                 double dTime2 = System.Environment.TickCount;               
                 double Rounded_dTime = (Math.Floor(dTime2 - dTime)) / 1000;
                 int RoundedFileSize = 1024;                          
-                Math.Round((double)Rounded_dTime, (int)0);                     
-                double Rounded_fileSize = Math.Round((double)RoundedFileSize/Rounded_dTime);
+                Math.Round(Rounded_dTime, 0);                     
+                double Rounded_fileSize = Math.Round(RoundedFileSize / Rounded_dTime);
                 double x = Rounded_fileSize / 100;                
                registraLog("InternetSpeed", now.ToString(), x.ToString());
                wClient.Dispose();

@@ -5,7 +5,7 @@ namespace GarriRen
 {
     public class frmBarraProgresso : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         public ProgressBar barraProgresso;
 
         protected override void Dispose(bool disposing)
@@ -28,7 +28,7 @@ namespace GarriRen
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(340, 44);
             this.ControlBox = false;
-            this.Controls.Add((Control)this.barraProgresso);
+            this.Controls.Add(this.barraProgresso);
             this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

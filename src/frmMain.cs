@@ -13,7 +13,7 @@ namespace GarriRen
     /// </summary>
     public class frmMain : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private WebBrowser webBrowser1;
         private TextBox txtFiltro;
         private RadioButton rbNome;
@@ -72,12 +72,12 @@ namespace GarriRen
             this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(893, 427);
-            this.Controls.Add((Control)this.webBrowser1);
-            this.Controls.Add((Control)this.txtFiltro);
-            this.Controls.Add((Control)this.rbNome);
-            this.Controls.Add((Control)this.rbEmpresa);
-            this.Controls.Add((Control)this.btnPesquisar);
-            this.Controls.Add((Control)this.dgvPacientes);
+            this.Controls.Add(this.webBrowser1);
+            this.Controls.Add(this.txtFiltro);
+            this.Controls.Add(this.rbNome);
+            this.Controls.Add(this.rbEmpresa);
+            this.Controls.Add(this.btnPesquisar);
+            this.Controls.Add(this.dgvPacientes);
             this.Name = "frmMain";
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Ixveren Saúde";
@@ -103,7 +103,7 @@ namespace GarriRen
             else
             {
                 // Set before Url so the page's scripts can reach the bridge from the first load.
-                this.webBrowser1.ObjectForScripting = (object)new frmMain.ScriptManager(this);
+                this.webBrowser1.ObjectForScripting = new ScriptManager(this);
                 this.webBrowser1.Url = new Uri(objConfig.servidor);
             }
         }

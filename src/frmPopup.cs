@@ -11,7 +11,7 @@ namespace GarriRen
     /// </summary>
     public class frmPopup : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private WebBrowser webBrowser1;
         public objItem it;
 
@@ -35,7 +35,7 @@ namespace GarriRen
             this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(893, 427);
-            this.Controls.Add((Control)this.webBrowser1);
+            this.Controls.Add(this.webBrowser1);
             this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
             this.Name = "frmPopup";
             this.ShowInTaskbar = false;
@@ -54,7 +54,7 @@ namespace GarriRen
             // Built before the page loads, so the script callbacks always find it to write into.
             this.it = new objItem(variavelRetorno, uPanel);
             // Set before Url so the page's scripts can reach the bridge from the first load.
-            this.webBrowser1.ObjectForScripting = (object)new frmPopup.ScriptManager(this);
+            this.webBrowser1.ObjectForScripting = new ScriptManager(this);
             this.webBrowser1.Url = new Uri(url);
         }
 
@@ -106,7 +106,7 @@ namespace GarriRen
             public void fechaAtualiza()
             {
                 // Unlike the other close paths, this one leaves it null instead of filling it.
-                this.popupForm.it = (objItem)null;
+                this.popupForm.it = null;
                 this.popupForm.Close();
             }
         }

@@ -11,7 +11,7 @@ namespace GarriRen
     /// </summary>
     public class teste : Form
     {
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private Button button1;
         private ReaderCollection _readers;
         private int count;
@@ -41,7 +41,7 @@ namespace GarriRen
             this.AutoScaleDimensions = new SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(284, 262);
-            this.Controls.Add((Control)this.button1);
+            this.Controls.Add(this.button1);
             this.Name = "teste";
             this.Text = "teste";
             this.ResumeLayout(false);
@@ -77,7 +77,7 @@ namespace GarriRen
             rc = this.reader.Open(Constants.CapturePriority.DP_PRIORITY_COOPERATIVE);
             if (rc != Constants.ResultCode.DP_SUCCESS)
             {
-                int num = (int)MessageBox.Show("Error:  " + rc.ToString());
+                MessageBox.Show("Error:  " + rc.ToString());
                 return false;
             }
             return true;
@@ -113,7 +113,7 @@ namespace GarriRen
                     // user.
                     if (this.reader.Status.Status != Constants.ReaderStatuses.DP_STATUS_READY)
                     {
-                        int num = (int)MessageBox.Show("Reader Status - " + this.reader.Status.Status.ToString());
+                        MessageBox.Show("Reader Status - " + this.reader.Status.Status.ToString());
                     }
                 }
             }
