@@ -413,12 +413,10 @@ namespace GarriRen
 
             byte[] arrSigned = AssinaturaDigital.SignDetached(memoryStream.ToArray(), false, "||");
 
-            System.String retorno;
             // Each pair of bytes becomes one UTF-16 unit as it is, lone surrogates included, so the text carries the signature unchanged.
             char[] unidades = new char[(arrSigned.Length + 1) / 2];
             Buffer.BlockCopy(arrSigned, 0, unidades, 0, arrSigned.Length);
-            retorno = new string(unidades);
-            return retorno;
+            return new string(unidades);
         }
 
         public static string Encrypt(string toEncrypt, bool useHashing)

@@ -53,7 +53,6 @@ namespace GarriRen
             // Only the first reader is used, so at least one must be connected before this form is
             // built.
             this._readers = ReaderCollection.GetReaders();
-            string serialNumber = this._readers[0].Description.SerialNumber;
             this.reader = this._readers[0];
             this.count = 0;
             this.OpenReader();
@@ -61,12 +60,11 @@ namespace GarriRen
 
         private void button1_Click(object sender, EventArgs e)
         {
-            Reader leitor = this.reader;
-            leitor.CaptureAsync(Constants.Formats.Fid.ISO, Constants.CaptureProcessing.DP_IMG_PROC_DEFAULT, 200);
-            leitor.Capture(Constants.Formats.Fid.ISO, Constants.CaptureProcessing.DP_IMG_PROC_DEFAULT, 2000, 200);
-            leitor.GetStatus();
-            leitor.Reset();
-            leitor.StartStreaming();
+            this.reader.CaptureAsync(Constants.Formats.Fid.ISO, Constants.CaptureProcessing.DP_IMG_PROC_DEFAULT, 200);
+            this.reader.Capture(Constants.Formats.Fid.ISO, Constants.CaptureProcessing.DP_IMG_PROC_DEFAULT, 2000, 200);
+            this.reader.GetStatus();
+            this.reader.Reset();
+            this.reader.StartStreaming();
             this.GetStatus();
         }
 

@@ -18,11 +18,6 @@ namespace DPUruNet
         }
     }
 
-    public class ReaderDescription
-    {
-        public string SerialNumber = "SIMULADO-0001";
-    }
-
     public class ReaderStatus
     {
         public Constants.ReaderStatuses Status = Constants.ReaderStatuses.DP_STATUS_READY;
@@ -30,7 +25,6 @@ namespace DPUruNet
 
     public class Reader
     {
-        public ReaderDescription Description = new ReaderDescription();
         public ReaderStatus Status = new ReaderStatus();
 
         public Constants.ResultCode Open(Constants.CapturePriority priority)
