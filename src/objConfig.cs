@@ -83,7 +83,7 @@ namespace GarriRen
         /// <summary>
         /// Reads and writes the same field the constructor's atualizacao parameter sets.
         /// </summary>
-        public static string atualizcao
+        public static string atualizacao
         {
             set { _atualizacao = value; }
             get { return _atualizacao; }
